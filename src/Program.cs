@@ -29,14 +29,15 @@ namespace Barriers
         const int howmanyiterations = 2000; 
 
         /// <summary>
-        /// The console width setter is supported only on Windows and throws on other platforms.
+        /// The console width is set only on Windows, the one platform whose console supports it.
         /// Each generation is scored and printed before breeding, so the mutations from the final
         /// pass are never scored or printed.
         /// </summary>
         static void Main(string[] args)
         {
             // Set console window size
-            Console.WindowWidth = 150;
+            if (OperatingSystem.IsWindows())
+                Console.WindowWidth = 150;
 
             // Fill first generation
             GAHelper.FillFirstGeneration(specimens);

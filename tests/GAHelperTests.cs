@@ -137,5 +137,16 @@ namespace Barriers.Tests
             }
             finally { File.Delete(file); }
         }
+
+        [Fact]
+        public void ProgramRunsTwoThousandGenerations()
+        {
+            string output = CaptureConsole(() =>
+                typeof(GAHelper).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] }));
+
+            string[] lines = output.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(2000, lines.Length);
+            Assert.All(lines, l => Assert.Matches(@"^  Max: \S+ Avg: \S+   $", l));
+        }
     }
 }
