@@ -38,7 +38,7 @@ namespace Barriers
         /// <param name="B2">reference to second value</param>
         public static void CrossBytes(ref double B1, ref double B2)
         {
-            Random r = new Random(Thread.CurrentThread.ManagedThreadId * (int)DateTime.Now.Ticks);
+            Random r = Random.Shared;
             // Random.Next excludes its upper bound, so the locus drawn here is 1 to 62.
             CrossBytes(ref B1, ref B2, r.Next(1, 63));
         }
@@ -114,7 +114,7 @@ namespace Barriers
             var sorted = pv.OrderBy(t => t.Item2);
             // Triangular number n(n+1)/2, which is 136 for 16 specimens.
             double max = (((values.Length + 1) * values.Length) / 2);
-            Random r = new Random(Thread.CurrentThread.ManagedThreadId * (int)DateTime.Now.Ticks);
+            Random r = Random.Shared;
             var randomNumber = r.Next(0, (int)max);
             // Inverts the triangular number, so position k is chosen for k+1 of the draws. For
             // example, draw 0 gives 0, and draws 1 and 2 give 1.
@@ -157,7 +157,7 @@ namespace Barriers
         {
             // The loop runs once per specimen, but each pass mutates a randomly picked index. One
             // specimen may change several times while others stay unchanged.
-            Random r = new Random(Thread.CurrentThread.ManagedThreadId * (int)DateTime.Now.Ticks);
+            Random r = Random.Shared;
             foreach (double x in spec)
             {
                 {
@@ -166,8 +166,7 @@ namespace Barriers
                     ulong xor2 = 1UL << r.Next(0, 64);
                     ulong xor3 = 1UL << r.Next(0, 64);
                     
-                    // The upper bound is exclusive, so the last specimen is never picked.
-                    int i = r.Next(0, spec.Length - 1);
+                    int i = r.Next(0, spec.Length);
                     byte[] value = BitConverter.GetBytes(spec[i]);
                     ulong longValue = BitConverter.ToUInt64(BitConverter.GetBytes(spec[i]));
                     longValue = longValue ^ xor1;

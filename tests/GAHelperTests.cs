@@ -82,6 +82,20 @@ namespace Barriers.Tests
             Assert.InRange(draws.Count(d => d == 40), 1500, 2500);
             Assert.InRange(draws.Count(d => d == 10), 2500, 3500);
             Assert.InRange(draws.Count(d => d == 30), 3500, 4500);
+
+            // The second of two draws in a row does not depend on the first: over the quarters of
+            // 16 ranked specimens, chi-square stays near its 9 degrees of freedom.
+            double[] ranked = Enumerable.Range(0, 16).Select(i => (double)i).ToArray();
+            var pairs = Enumerable.Range(0, 100000).Select(_ => (a: (int)GAHelper.GetRandomSpecimen(ranked, ranked) / 4,
+                b: (int)GAHelper.GetRandomSpecimen(ranked, ranked) / 4)).ToArray();
+            double chiSquare = 0;
+            for (int a = 0; a < 4; a++)
+                for (int b = 0; b < 4; b++)
+                {
+                    double expected = pairs.Count(p => p.a == a) * pairs.Count(p => p.b == b) / (double)pairs.Length;
+                    chiSquare += Math.Pow(pairs.Count(p => p.a == a && p.b == b) - expected, 2) / expected;
+                }
+            Assert.InRange(chiSquare, 0, 40);
         }
 
         [Fact]
