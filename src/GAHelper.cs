@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices.ComTypes;
 using System.Text;
 using System.Threading;
 
@@ -64,8 +63,8 @@ namespace Barriers
 
             // Low locus bits set, for example locus 3 gives 0b111, so D1 keeps its low 3 bits and
             // takes the rest from D2.
-            ulong mask1 = (ulong)((1UL << locus) - 1);
-            ulong mask2 = mask1 ^ (ulong)0xFFFFFFFFFFFFFFFF;
+            ulong mask1 = (1UL << locus) - 1;
+            ulong mask2 = mask1 ^ 0xFFFFFFFFFFFFFFFF;
 
             // The & operator binds tighter than |, so each result joins the low part of one parent
             // with the high part of the other.
@@ -160,21 +159,17 @@ namespace Barriers
             Random r = Random.Shared;
             foreach (double x in spec)
             {
-                {
-                    // The three bits may coincide, and flipping the same bit twice cancels it out.
-                    ulong xor1 = 1UL << r.Next(0, 64);
-                    ulong xor2 = 1UL << r.Next(0, 64);
-                    ulong xor3 = 1UL << r.Next(0, 64);
-                    
-                    int i = r.Next(0, spec.Length);
-                    byte[] value = BitConverter.GetBytes(spec[i]);
-                    ulong longValue = BitConverter.ToUInt64(BitConverter.GetBytes(spec[i]));
-                    longValue = longValue ^ xor1;
-                    longValue = longValue ^ xor2;
-                    longValue = longValue ^ xor3;
-                    spec[i] = BitConverter.ToDouble(BitConverter.GetBytes(longValue));
-                    
-                }
+                // The three bits may coincide, and flipping the same bit twice cancels it out.
+                ulong xor1 = 1UL << r.Next(0, 64);
+                ulong xor2 = 1UL << r.Next(0, 64);
+                ulong xor3 = 1UL << r.Next(0, 64);
+                
+                int i = r.Next(0, spec.Length);
+                ulong longValue = BitConverter.ToUInt64(BitConverter.GetBytes(spec[i]));
+                longValue = longValue ^ xor1;
+                longValue = longValue ^ xor2;
+                longValue = longValue ^ xor3;
+                spec[i] = BitConverter.ToDouble(BitConverter.GetBytes(longValue));
             }
         }
 
