@@ -33,13 +33,13 @@ namespace Barriers
         /// <summary>
         /// Calculates crossover of bytes on a random locus
         /// </summary>
-        /// <param name="B1">reference to first value</param>
-        /// <param name="B2">reference to second value</param>
-        public static void CrossBytes(ref double B1, ref double B2)
+        /// <param name="D1">reference to first value</param>
+        /// <param name="D2">reference to second value</param>
+        public static void CrossBytes(ref double D1, ref double D2)
         {
             Random r = Random.Shared;
             // Random.Next excludes its upper bound, so the locus drawn here is 1 to 62.
-            CrossBytes(ref B1, ref B2, r.Next(1, 63));
+            CrossBytes(ref D1, ref D2, r.Next(1, 63));
         }
         
         /// <summary>
@@ -193,7 +193,7 @@ namespace Barriers
             Display((Int64)BitConverter.ToUInt64(BitConverter.GetBytes(x)));
         }
 
-        public static void PrintGenerationWithValues(double[] bytes, double[] values)
+        public static void PrintGenerationWithValues(double[] specimens, double[] values)
         {
             Console.WriteLine($"  Max: {values.Max()} Avg: {values.Average()}   ");
         }
